@@ -3,6 +3,20 @@ using System;
 namespace dorraNo.Console.IOEngine
 {
     /// <summary>
+    /// The life of a connection: Starting until the subclass first reports, Closed after Close.
+    /// </summary>
+    [System.Runtime.InteropServices.Guid("1271CD81-3911-42D8-91DD-11AE8927D982")]
+    [System.Runtime.InteropServices.ComVisible(true)]
+    public enum ConnectionStatus
+    {
+        Starting,
+        Connecting,
+        Connected,
+        Reconnecting,
+        Closed
+    }
+
+    /// <summary>
     /// The message is passed through as given and may be null.
     /// </summary>
     public class ConnectionStatusMessageEventArgs : EventArgs

@@ -21,4 +21,15 @@ namespace dorraNo.Console.IOEngine
         {
         }
     }
+
+    public class ContainedItemNotFoundException : IOEngineException
+    {
+        public ContainedItemNotFoundException()
+            : base(
+            "Contained item not found.",
+            44003
+        )
+        {
+        }
+    }
 }
