@@ -296,13 +296,13 @@ namespace dorraNo.Console.Playback
             // otherwise each step moves by one frame.
             if (keyFrame && HasCapability(PlaybackCaps.PLAYBACK_HIGH_FRAMERATE))
             {
-                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_KFFWD
-                                                                 : PlaybackCommand.PLAY_KFBACK;
+                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXTIFRAME
+                                                                 : PlaybackCommand.PLAY_PREVIFRAME;
             }
             else
             {
-                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXT
-                                                                 : PlaybackCommand.PLAY_PREV;
+                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXTFRAME
+                                                                 : PlaybackCommand.PLAY_PREVFRAME;
             }
 
             // Stepping stops silently at the first failed command, for example at either end of
