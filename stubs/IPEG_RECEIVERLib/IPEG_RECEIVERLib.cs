@@ -31,14 +31,28 @@ namespace IPEG_RECEIVERLib
         [DllImport("libc", SetLastError = true)]
         private static extern IntPtr mmap(IntPtr address, UIntPtr length, int protection, int flags, int fd, IntPtr offset);
 
+        [DllImport("libc", SetLastError = true)]
+        private static extern int munmap(IntPtr address, UIntPtr length);
+
+        private const uint size = width * height * 4;
+
         public void ReceiveUpdate(int ipeg, int frame, int data, int render, int length)
         {
             if (memory == IntPtr.Zero)
             {
-                // PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS
-                memory = mmap(new IntPtr(0x10000000), new UIntPtr((uint)(width * height * 4)), 3, 0x22, -1, IntPtr.Zero);
-                if (memory.ToInt64() <= 0 || memory.ToInt64() > int.MaxValue)
-                    throw new OutOfMemoryException("No frame memory below 2 GiB.");
+                // A free low address is looked for in 16 MiB steps, since a hint already taken
+                // gives a high one.
+                for (long hint = 0x10000000; memory == IntPtr.Zero; hint += 0x1000000)
+                {
+                    if (hint >= int.MaxValue)
+                        throw new OutOfMemoryException("No frame memory below 2 GiB.");
+                    // PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS
+                    IntPtr mapped = mmap(new IntPtr(hint), new UIntPtr(size), 3, 0x22, -1, IntPtr.Zero);
+                    if (mapped.ToInt64() > 0 && mapped.ToInt64() + size <= int.MaxValue)
+                        memory = mapped;
+                    else if (mapped.ToInt64() != -1)
+                        munmap(mapped, new UIntPtr(size));
+                }
             }
             updates++;
             int shade = 64 + (updates * 16) % 192;

@@ -78,13 +78,14 @@ namespace dorraNo.StreamReceiver
 						if (line == null)
 							break;
 
-						byte[] content;
 						if (length >= 0)
 						{
-							content = ReadExactly(stream, length);
+							byte[] content = ReadExactly(stream, length);
 							if (content == null)
 								break;
-							// The rest of the line after the content, then the boundary line.
+							// Handed on before waiting for the next boundary, which comes with the
+							// next part.
+							ProcessPart(headers.ToString(), content);
 							do
 							{
 								line = ReadLine(stream);
@@ -92,12 +93,12 @@ namespace dorraNo.StreamReceiver
 						}
 						else
 						{
-							content = ReadToBoundary(stream, Encoding.ASCII.GetBytes("\r\n" + boundary));
+							byte[] content = ReadToBoundary(stream, Encoding.ASCII.GetBytes("\r\n" + boundary));
 							if (content == null)
 								break;
+							ProcessPart(headers.ToString(), content);
 							line = boundary + ReadLine(stream);
 						}
-						ProcessPart(headers.ToString(), content);
 						if (line == null)
 							break;
 					}

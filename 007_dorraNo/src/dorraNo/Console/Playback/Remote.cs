@@ -665,7 +665,6 @@ namespace dorraNo.Console.Playback
 
         public override void CreateVideo(TimeSpan start, TimeSpan end, string filename, int sizeLimit, ProgressCallback progressCallback)
         {
-            MessageBox.Show(feedID);
             var requestUrl = @"/export/exportvideo?feed=" +
                              Uri.EscapeDataString(feedID) + @"&start=" +
                              Uri.EscapeDataString(loadedDate.Add(start).ToString("yyyy-MM-dd HH:mm:ss")) + @"&end=" +
@@ -675,7 +674,6 @@ namespace dorraNo.Console.Playback
             string response = client.DownloadString(uri + clientUserString);
             XmlDocument responseDoc = new XmlDocument();
             responseDoc.LoadXml(response);
-            MessageBox.Show(responseDoc.ToString());
             if (responseDoc.SelectSingleNode("export/error") != null)
             {
                 throw new PlaybackException(responseDoc.SelectSingleNode("export/error").InnerText);

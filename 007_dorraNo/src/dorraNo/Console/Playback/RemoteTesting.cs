@@ -19,7 +19,8 @@ namespace dorraNo.Console.Playback
 		{
 			client = new WebClient();
 			client.Credentials = new System.Net.NetworkCredential("viewer", "PASSWORD_PLACEHOLDER");
-			client.BaseAddress = "http://203.0.113.22/playback/";
+			// The server's address is the appSettings value RemoteTestingBaseAddress, when set.
+			client.BaseAddress = System.Configuration.ConfigurationManager.AppSettings["RemoteTestingBaseAddress"] ?? "http://203.0.113.22/playback/";
 			// The feed, start and end values are placed into the query string as given, without
 			// escaping.
 			string url = "/export/exportvideo?feed=" + feedID + "&start=" + start + "&end=" + end;
