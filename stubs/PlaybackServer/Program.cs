@@ -19,6 +19,7 @@ namespace PlaybackServer
             Server server = new Server(int.Parse(args[0]), args[1], args[2], args[3]);
             server.HtmlSessions = Array.IndexOf(args, "--html") > 3;
             server.BasicSpeeds = Array.IndexOf(args, "--basic-speeds") > 3;
+            server.Request += Console.WriteLine;
             server.Start();
             Console.WriteLine("Playback server on 127.0.0.1:{0}, frames from {1}", args[0], args[1]);
             Thread.Sleep(Timeout.Infinite);
