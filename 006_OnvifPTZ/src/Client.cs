@@ -67,7 +67,7 @@ namespace OnvifPTZ
             this.hasReverse = false;
             this.EFlipState = false;
             this.ReverseState = false;
-            loger.toFile("PTZ Addr: " + camera.PTZAddr, "104", "", 2);
+            loger.toFile("PTZ Addr: " + camera.PTZXAddr, "104", "", 2);
             loger.toFile("MediaPT: " + profile_.token, "104", "", 2);
             this.mediaProfilToken = profile_.token;
             buildPTZInfo();
