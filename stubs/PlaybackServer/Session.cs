@@ -164,9 +164,13 @@ namespace PlaybackServer
             SendPart("Image", frames[frame]);
         }
 
+        /// <summary>
+        /// Loading a day takes the server a moment before its first frame.
+        /// </summary>
         private void SendLoaded()
         {
             SendPart("Loading", null);
+            Thread.Sleep(300);
             MoveTo(frames.Count == 0 ? -1 : 0);
         }
 

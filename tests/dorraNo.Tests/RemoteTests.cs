@@ -59,7 +59,9 @@ namespace dorraNo.Tests
 
     public class RemoteTests : IDisposable
     {
-        private const int Port = 18090;
+        // A port a test: a stopped listener's port is not taken again at once.
+        private static int lastPort = 18100;
+        private readonly int port = Interlocked.Increment(ref lastPort);
         private static readonly DateTime Day = new DateTime(2026, 12, 1);
         private readonly string folder = Path.Combine(Path.GetTempPath(), "frames" + Guid.NewGuid().ToString("N"));
         private readonly PlaybackServer.Server server;
@@ -77,9 +79,15 @@ namespace dorraNo.Tests
                 using (Bitmap frame = new Bitmap(16, 12))
                     frame.Save(Path.Combine(day, time + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
             }
-            server = new PlaybackServer.Server(Port, folder, "viewer", "PASSWORD_PLACEHOLDER");
+            server = Start(port);
+        }
+
+        private PlaybackServer.Server Start(int port)
+        {
+            PlaybackServer.Server server = new PlaybackServer.Server(port, folder, "viewer", "PASSWORD_PLACEHOLDER");
             server.Request += r => { lock (requests) requests.Add(r); };
             server.Start();
+            return server;
         }
 
         public void Dispose()
@@ -90,7 +98,7 @@ namespace dorraNo.Tests
 
         private string BaseUrl(string password = "PASSWORD_PLACEHOLDER")
         {
-            return "http://viewer:" + password + "@127.0.0.1:" + Port + "/";
+            return "http://viewer:" + password + "@127.0.0.1:" + port + "/";
         }
 
         private Remote Open(RemotePlaybackStreamType type = RemotePlaybackStreamType.iPeg, string password = "PASSWORD_PLACEHOLDER")
@@ -295,15 +303,41 @@ namespace dorraNo.Tests
             Assert.Throws<NoMasterPlaybackException>(() => Ui.Run(() => sync.Time));
         }
 
+        /// <summary>
+        /// Runs RemoteTesting in a domain of its own. Under Mono, System.Web's HttpUtility, which
+        /// the I/O engine uses, swaps in the web configuration system for the whole domain, after
+        /// which appSettings read empty; without its setting RemoteTesting would call its built-in
+        /// address, so the runner stops there.
+        /// </summary>
+        public class RemoteTestingRunner : MarshalByRefObject
+        {
+            public void Run(string file)
+            {
+                Assert.Equal("http://127.0.0.1:18090/playback/", System.Configuration.ConfigurationManager.AppSettings["RemoteTestingBaseAddress"]);
+                new RemoteTesting().createRemoteVideo("cam", "2026-12-01 12:00:00", "2026-12-01 12:00:03", file);
+                for (int i = 0; i < 50 && (!File.Exists(file) || new FileInfo(file).Length == 0); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(200);
+            }
+        }
+
         [Fact]
         public void RemoteTestingExportsThroughTheConfiguredServer()
         {
+            // The port the test's App.config names.
+            PlaybackServer.Server configured = Start(18090);
             string file = Path.GetTempFileName();
             File.Delete(file);
-            new RemoteTesting().createRemoteVideo("cam", "2026-12-01 12:00:00", "2026-12-01 12:00:03", file);
-            for (int i = 0; i < 50 && (!File.Exists(file) || new FileInfo(file).Length == 0); i++)
-                Thread.Sleep(100);
-            Thread.Sleep(200);
+            AppDomain domain = AppDomain.CreateDomain("RemoteTesting", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                ((RemoteTestingRunner)domain.CreateInstanceAndUnwrap(typeof(RemoteTestingRunner).Assembly.FullName, typeof(RemoteTestingRunner).FullName)).Run(file);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                configured.Stop();
+            }
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
             File.Delete(file);
         }
