@@ -45,7 +45,7 @@ namespace dorraNo.Tests
     {
         public List<byte[]> Frames = new List<byte[]>();
         public int Current = -1;
-        public bool Stopped;
+        public bool StopCalled;
         public bool Ended;
         public PlaybackCapabilities Caps = PlaybackCapabilities.None;
 
@@ -56,7 +56,7 @@ namespace dorraNo.Tests
         public override DateTime FullTime { get { return DateTime.Today; } }
         public override Size Size { get { return new Size(8, 8); } }
         public override void Play(PlaybackDirection direction) { }
-        public override void Stop() { Stopped = true; }
+        public override void Stop() { StopCalled = true; }
         public override void Seek(PlaybackDirection direction, bool keyFrame, uint count) { }
         public override void SeekEnd(PlaybackDirection direction) { }
         public override int Speed { get; set; }
@@ -133,11 +133,11 @@ namespace dorraNo.Tests
         {
             FramesPlayback playback = new FramesPlayback();
             playback.Fail(new Exception("ignored"));
-            Assert.False(playback.Stopped);
+            Assert.False(playback.StopCalled);
 
             playback.PlayException += (s, e) => e.StopPlaying = e.Exception.Message == "stop";
             playback.Fail(new Exception("stop"));
-            Assert.True(playback.Stopped);
+            Assert.True(playback.StopCalled);
         }
     }
 }
