@@ -31,6 +31,8 @@ namespace PlaybackServer
                 });
                 Status = Cancelled ? "cancelled" : "completed";
                 Progress = 100;
+                if (Cancelled)
+                    System.IO.File.Delete(File);
             }
             catch (Exception ex)
             {
