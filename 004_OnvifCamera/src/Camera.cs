@@ -30,6 +30,7 @@ namespace OnvifCamera
         private string hardwareId_;
         private CameraStatus cameraStatus_ = CameraStatus.AuthenticationRequired;
         private string ptzXAddr;
+        private DeviceClient device;
 
         /// <summary>
         /// What the media and PTZ clients connect with.
@@ -55,14 +56,9 @@ namespace OnvifCamera
         {
             username = username_;
             authBehaviour = new UsernameTokenBehaviour(username_, password_);
-            return setInformation();
-        }
-
-        private DeviceClient CreateDeviceClient()
-        {
-            DeviceClient device = new DeviceClient(clientBinding, new EndpointAddress(address));
+            device = new DeviceClient(clientBinding, new EndpointAddress(address));
             device.Endpoint.Behaviors.Add(authBehaviour);
-            return device;
+            return setInformation();
         }
 
         /// <summary>
@@ -73,7 +69,6 @@ namespace OnvifCamera
         {
             try
             {
-                DeviceClient device = CreateDeviceClient();
                 manufacturer_ = device.GetDeviceInformation(out model_, out firmwareVersion, out string serialNumber, out hardwareId_);
                 hostname = device.GetHostname().Name;
                 setServices();
@@ -98,7 +93,7 @@ namespace OnvifCamera
             Service[] services;
             try
             {
-                services = CreateDeviceClient().GetServices(false);
+                services = device.GetServices(false);
             }
             catch (FaultException ex)
             {
@@ -117,7 +112,7 @@ namespace OnvifCamera
 
         public void setCapabilities()
         {
-            Capabilities capabilities = CreateDeviceClient().GetCapabilities(new CapabilityCategory[] { CapabilityCategory.All });
+            Capabilities capabilities = device.GetCapabilities(new CapabilityCategory[] { CapabilityCategory.All });
             if (capabilities.Media != null)
                 mediaAddr = new EndpointAddress(capabilities.Media.XAddr);
             if (capabilities.PTZ != null)
