@@ -16,6 +16,7 @@ namespace OnvifDevice
         private const string Tds = "http://www.onvif.org/ver10/device/wsdl";
         private const string Trt = "http://www.onvif.org/ver10/media/wsdl";
         private const string Tptz = "http://www.onvif.org/ver20/ptz/wsdl";
+        private const string Tt = " xmlns=\"http://www.onvif.org/ver10/schema\"";
         private const string PositionSpace = "http://www.onvif.org/ver10/tptz/PanTiltSpaces/PositionGenericSpace";
         private const string TranslationSpace = "http://www.onvif.org/ver10/tptz/PanTiltSpaces/TranslationGenericSpace";
 
@@ -96,6 +97,15 @@ namespace OnvifDevice
                 Multicast = new MulticastConfiguration { Address = new IPAddress { Type = IPType.IPv4, IPv4Address = "0.0.0.0" } },
                 SessionTimeout = "PT60S"
             };
+        }
+
+        /// <summary>
+        /// An encoder configuration as a device writes it, with the H264 element that the proxy
+        /// type leaves out.
+        /// </summary>
+        private static string EncoderElements(string xml)
+        {
+            return xml.Replace("<Multicast", "<H264" + Tt + "><GovLength>25</GovLength><H264Profile>Main</H264Profile></H264><Multicast");
         }
 
         private static PTZVector Vector(float x, float y, float zoom)
@@ -184,12 +194,18 @@ namespace OnvifDevice
                     reply.Append(Soap.Element("Service", Tds, new Service { Namespace = Tptz, XAddr = root + "ptz" }));
                     break;
                 case "GetCapabilities":
+                    // With the capabilities of services that the proxy type leaves out, and that
+                    // this stand-in does not serve, where the schema puts them.
                     reply.Append(Soap.Element("Capabilities", Tds, new OnvifCamera.OnvifDeviceManager.Capabilities
                     {
                         Device = new ServiceCapabilities { XAddr = root + "device_service" },
                         Media = new ServiceCapabilities { XAddr = root + "media" },
                         PTZ = new ServiceCapabilities { XAddr = root + "ptz" }
-                    }));
+                    }).Replace("<Device", "<Analytics" + Tt + "><XAddr>" + root + "analytics</XAddr><RuleSupport>false</RuleSupport>"
+                        + "<AnalyticsModuleSupport>false</AnalyticsModuleSupport></Analytics><Device")
+                    .Replace("<Media", "<Events" + Tt + "><XAddr>" + root + "events</XAddr><WSSubscriptionPolicySupport>false</WSSubscriptionPolicySupport>"
+                        + "<WSPullPointSupport>true</WSPullPointSupport><WSPausableSubscriptionManagerInterfaceSupport>false"
+                        + "</WSPausableSubscriptionManagerInterfaceSupport></Events><Imaging" + Tt + "><XAddr>" + root + "imaging</XAddr></Imaging><Media"));
                     break;
                 default:
                     throw new SoapFault("ter:ActionNotSupported", request.Operation + " is not supported.");
@@ -201,8 +217,11 @@ namespace OnvifDevice
             switch (request.Operation)
             {
                 case "GetProfiles":
+                    // Each profile carries an audio source configuration, which the proxy type leaves out.
                     foreach (Profile profile in profiles)
-                        reply.Append(Soap.Element("Profiles", Trt, profile));
+                        reply.Append(EncoderElements(Soap.Element("Profiles", Trt, profile).Replace("<VideoEncoderConfiguration",
+                            "<AudioSourceConfiguration token=\"AudioSourceConfig_1\"" + Tt + "><Name>Audio</Name><UseCount>1</UseCount>"
+                            + "<SourceToken>AudioSource_1</SourceToken></AudioSourceConfiguration><VideoEncoderConfiguration")));
                     break;
                 case "GetVideoSources":
                     reply.Append(Soap.Element("VideoSources", Trt, new VideoSource
@@ -232,7 +251,7 @@ namespace OnvifDevice
                 case "GetCompatibleVideoEncoderConfigurations":
                     FindProfile(request.Text("ProfileToken"));
                     foreach (VideoEncoderConfiguration encoder in encoders)
-                        reply.Append(Soap.Element("Configurations", Trt, encoder));
+                        reply.Append(EncoderElements(Soap.Element("Configurations", Trt, encoder)));
                     break;
                 case "AddVideoEncoderConfiguration":
                     FindProfile(request.Text("ProfileToken")).VideoEncoderConfiguration =

@@ -99,6 +99,7 @@ namespace dorraNo.Tests
             Assert.Equal(new Size(1280, 720), reported.Resolution);
             Assert.Equal(8, reported.mediaProfile.VideoEncoderConfiguration.Quality);
             Assert.Equal(12, reported.FrameRate);
+            Assert.NotNull(reported.mediaProfile.VideoEncoderConfiguration.Multicast);
 
             // The new profile takes PTZ commands once it has a PTZ configuration.
             OnvifPTZ.Client ptz = camera.createPTZClient(created);

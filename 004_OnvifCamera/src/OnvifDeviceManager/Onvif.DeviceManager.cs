@@ -62,10 +62,10 @@ namespace OnvifCamera.OnvifDeviceManager
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class HostnameInformation
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public bool FromDHCP { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "token", Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "token")]
         public string Name { get; set; }
     }
 
@@ -73,10 +73,10 @@ namespace OnvifCamera.OnvifDeviceManager
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/device/wsdl")]
     public partial class Service
     {
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI")]
         public string Namespace { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI", Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI")]
         public string XAddr { get; set; }
     }
 
@@ -87,13 +87,13 @@ namespace OnvifCamera.OnvifDeviceManager
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class Capabilities
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public ServiceCapabilities Device { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public ServiceCapabilities Media { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public ServiceCapabilities PTZ { get; set; }
     }
 
@@ -101,7 +101,7 @@ namespace OnvifCamera.OnvifDeviceManager
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class ServiceCapabilities
     {
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI")]
         public string XAddr { get; set; }
     }
 

@@ -8,13 +8,13 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class Profile
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string Name { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoSourceConfiguration VideoSourceConfiguration { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoEncoderConfiguration VideoEncoderConfiguration { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -25,10 +25,10 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class VideoSource
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public float Framerate { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoResolution Resolution { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -39,16 +39,16 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class VideoSourceConfiguration
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string Name { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public int UseCount { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string SourceToken { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 3)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public IntRectangle Bounds { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -76,28 +76,28 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class VideoEncoderConfiguration
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string Name { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public int UseCount { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoEncoding Encoding { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 3)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoResolution Resolution { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 4)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public float Quality { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 5)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public VideoRateControl RateControl { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 6)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public MulticastConfiguration Multicast { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "duration", Order = 7)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "duration")]
         public string SessionTimeout { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -159,10 +159,10 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class IPAddress
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public IPType Type { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "token", Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "token")]
         public string IPv4Address { get; set; }
     }
 
@@ -178,16 +178,16 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class VideoEncoderConfigurationOptions
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public IntRange QualityRange { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public JpegOptions JPEG { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public Mpeg4Options MPEG4 { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 3)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public H264Options H264 { get; set; }
     }
 
@@ -206,7 +206,7 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class JpegOptions
     {
-        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable")]
         public VideoResolution[] ResolutionsAvailable { get; set; }
     }
 
@@ -214,7 +214,7 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class Mpeg4Options
     {
-        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable")]
         public VideoResolution[] ResolutionsAvailable { get; set; }
     }
 
@@ -222,7 +222,7 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class H264Options
     {
-        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute("ResolutionsAvailable")]
         public VideoResolution[] ResolutionsAvailable { get; set; }
     }
 
@@ -252,7 +252,7 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class Transport
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public TransportProtocol Protocol { get; set; }
     }
 
@@ -270,7 +270,7 @@ namespace OnvifMedia.Media
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class MediaUri
     {
-        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute(DataType = "anyURI")]
         public string Uri { get; set; }
     }
 

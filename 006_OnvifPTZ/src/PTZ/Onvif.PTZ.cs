@@ -8,16 +8,16 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZConfiguration
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string Name { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public int UseCount { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string NodeToken { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 3)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public PTZConfigurationExtension Extension { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -28,7 +28,7 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZConfigurationExtension
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public PTControlDirection PTControlDirection { get; set; }
     }
 
@@ -36,10 +36,10 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTControlDirection
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public EFlip EFlip { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public Reverse Reverse { get; set; }
     }
 
@@ -82,7 +82,7 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZNode
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public string Name { get; set; }
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
@@ -154,10 +154,10 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZStatus
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public PTZVector Position { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute(Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public System.DateTime UtcTime { get; set; }
     }
 
@@ -165,7 +165,7 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZConfigurationOptions
     {
-        [System.Xml.Serialization.XmlElementAttribute(Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute()]
         public PTZSpaces Spaces { get; set; }
     }
 
@@ -173,16 +173,16 @@ namespace OnvifPTZ.PTZ
     [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.onvif.org/ver10/schema")]
     public partial class PTZSpaces
     {
-        [System.Xml.Serialization.XmlElementAttribute("AbsolutePanTiltPositionSpace", Order = 0)]
+        [System.Xml.Serialization.XmlElementAttribute("AbsolutePanTiltPositionSpace")]
         public Space2DDescription[] AbsolutePanTiltPositionSpace { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute("AbsoluteZoomPositionSpace", Order = 1)]
+        [System.Xml.Serialization.XmlElementAttribute("AbsoluteZoomPositionSpace")]
         public Space1DDescription[] AbsoluteZoomPositionSpace { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute("RelativePanTiltTranslationSpace", Order = 2)]
+        [System.Xml.Serialization.XmlElementAttribute("RelativePanTiltTranslationSpace")]
         public Space2DDescription[] RelativePanTiltTranslationSpace { get; set; }
 
-        [System.Xml.Serialization.XmlElementAttribute("RelativeZoomTranslationSpace", Order = 3)]
+        [System.Xml.Serialization.XmlElementAttribute("RelativeZoomTranslationSpace")]
         public Space1DDescription[] RelativeZoomTranslationSpace { get; set; }
     }
 
