@@ -57,8 +57,8 @@ namespace dorraNo.Tests
         public override Size Size { get { return new Size(8, 8); } }
         public override void Play(PlaybackDirection direction) { }
         public override void Stop() { StopCalled = true; }
-        public override void Seek(PlaybackDirection direction, bool keyFrame, uint count) { }
-        public override void SeekEnd(PlaybackDirection direction) { }
+        public override void Seek(PlaybackDirection direction, bool keyFrame, uint count) { Current += direction == PlaybackDirection.Forward ? (int)count : -(int)count; }
+        public override void SeekEnd(PlaybackDirection direction) { Current = direction == PlaybackDirection.Backward ? 0 : Frames.Count - 1; }
         public override int Speed { get; set; }
         public override int MinSpeed { get { return -2; } }
         public override int MaxSpeed { get { return 2; } }
@@ -113,7 +113,10 @@ namespace dorraNo.Tests
             Assert.Equal(1, BitConverter.ToInt32(File.ReadAllBytes(file), 48));
             File.Delete(file);
 
-            Assert.Throws<NotSupportedException>(() => playback.Seek(5));
+            // Seeking to a frame index goes from the start of the day, wherever playback stands.
+            playback.Seek(2);
+            playback.Seek(1);
+            Assert.Equal(1, playback.Current);
         }
 
         [Fact]

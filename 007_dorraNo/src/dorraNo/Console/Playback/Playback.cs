@@ -132,9 +132,13 @@ namespace dorraNo.Console.Playback
 		{
 		}
 
+		/// <summary>
+		/// Seeks to the start of the loaded day, then forward frameIndex frames.
+		/// </summary>
 		public virtual void Seek(int frameIndex)
 		{
-			throw new NotSupportedException("This source can't seek to a frame index.");
+			SeekEnd(PlaybackDirection.Backward);
+			Seek(PlaybackDirection.Forward, false, (uint)frameIndex);
 		}
 
 		public virtual bool IsAtEnd()
