@@ -51,7 +51,7 @@ namespace H264ViewerLib
                 w.Write(new byte[24]);
                 int shade = 64 + (frames * 16) % 192;
                 for (int i = 0; i < XRes * YRes; i++)
-                    w.Write(shade | shade << 8 | shade << 16);
+                    w.Write(shade | shade << 8 | shade << 16 | 255 << 24);
                 return data.ToArray();
             }
         }

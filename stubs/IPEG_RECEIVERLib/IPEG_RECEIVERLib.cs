@@ -58,7 +58,7 @@ namespace IPEG_RECEIVERLib
             int shade = 64 + (updates * 16) % 192;
             int[] pixels = new int[width * height];
             for (int i = 0; i < pixels.Length; i++)
-                pixels[i] = shade | shade << 8 | shade << 16;
+                pixels[i] = shade | shade << 8 | shade << 16 | 255 << 24;
             Marshal.Copy(pixels, 0, memory, pixels.Length);
         }
 
