@@ -55,8 +55,8 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 			public object Value;
 		}
 		/// <summary>
-		/// Manual-reset, so it stays signalled until the update thread finds the queue empty. One
-		/// queued write is handled per wake.
+		/// Manual-reset, so it stays signalled until the update thread finds the queue empty or
+		/// loses the driver. One queued write is handled per wake.
 		/// </summary>
 		private ManualResetEvent valueQueueWaiting = null;
 
@@ -387,6 +387,12 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 			{
 				closeThread.Set();
 				updateThread.Join();
+
+				closeThread.Close();
+				updateValuesTimer.Close();
+				updateValuesOnce.Close();
+				valueQueueWaiting.Close();
+				closeThread = null;
 			}
 		}
 
@@ -422,6 +428,11 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 						if (connectInstance)
 						{
 							ConnectDriver();
+
+							// Writes queued while the driver was down are set now that it is connected.
+							lock (valueQueue)
+								if (valueQueue.Count > 0)
+									valueQueueWaiting.Set();
 						}
 
 						if ((waitResult == 1) || (waitResult == 2))
@@ -481,8 +492,11 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 						lock(instanceLock)
 							instance = null;
 
-						// Both polling and queued writes wait on this retry. A queued write still
-						// wakes the loop and triggers a reconnect attempt before then.
+						// Both polling and queued writes wait on this retry: the writes already queued
+						// stay queued until the driver reconnects. A new write still wakes the loop and
+						// triggers a reconnect attempt before then.
+						lock (valueQueue)
+							valueQueueWaiting.Reset();
 						updateValuesTimer.Change((uint)30000, -1);
 
 						SetStatus(ConnectionStatus.Reconnecting, ex.Message);
@@ -629,6 +643,10 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 
 			lock (instanceLock)
 			{
+				// The driver is down until the update thread reconnects it.
+				if (instance == null)
+					throw new CantCreateContainedItemException();
+
 				if (driverType == SpecialDriverType.RS232)
 				{
 					// Matching is on the full command including its terminator, so the same text
