@@ -100,9 +100,7 @@ namespace OnvifPTZ
             }
             catch (Exception ex)
             {
-                // Logs only the inner exception, which is empty when the failure had no inner
-                // cause.
-                loger.toFile("Exception building PTZ Info: " + ex.InnerException, "104", "", 2);
+                loger.toFile("Exception building PTZ Info: " + ex.Message, "104", "", 2);
             }
         }
 
@@ -187,24 +185,31 @@ namespace OnvifPTZ
         public void RemovePreset(string presetName)
         {
             this.loger.toFile("Removing Preset: " + presetName, "104", "", 3);
-            // Runs on a background task and returns immediately. Exceptions inside the task are
-            // not observed here.
+            // Runs on a background task and returns immediately. Errors inside the task are
+            // logged.
             Task.Factory.StartNew(() =>
             {
-                // Starts as an empty preset, so when no name matches, its token is what gets
-                // passed on.
-                PTZPreset presetTemp = new PTZPreset();
-                PTZPreset[] presetArray = this.PTZClient.GetPresets(this.mediaProfile.token);
-                // Names are compared exactly and case-sensitively; the first match wins.
-                foreach (PTZPreset item in presetArray)
+                try
                 {
-                    if (item.Name == presetName)
+                    // Starts as an empty preset, so when no name matches, its token is what gets
+                    // passed on.
+                    PTZPreset presetTemp = new PTZPreset();
+                    PTZPreset[] presetArray = this.PTZClient.GetPresets(this.mediaProfile.token);
+                    // Names are compared exactly and case-sensitively; the first match wins.
+                    foreach (PTZPreset item in presetArray)
                     {
-                        presetTemp = item;
-                        break;
+                        if (item.Name == presetName)
+                        {
+                            presetTemp = item;
+                            break;
+                        }
                     }
+                    this.PTZClient.RemovePreset(this.mediaProfile.token, presetTemp.token);
                 }
-                this.PTZClient.RemovePreset(this.mediaProfile.token, presetTemp.token);
+                catch (Exception ex)
+                {
+                    this.loger.toFile("Ex:" + ex.Message, "104", "", 3);
+                }
             });
         }
 
@@ -214,17 +219,24 @@ namespace OnvifPTZ
             // Fire-and-forget like RemovePreset. A default PTZSpeed is sent with the goto request.
             Task.Factory.StartNew(() =>
             {
-                PTZPreset presetTemp = new PTZPreset();
-                PTZPreset[] presetArray = this.PTZClient.GetPresets(this.mediaProfile.token);
-                foreach (PTZPreset item in presetArray)
+                try
                 {
-                    if (item.Name == presetName)
+                    PTZPreset presetTemp = new PTZPreset();
+                    PTZPreset[] presetArray = this.PTZClient.GetPresets(this.mediaProfile.token);
+                    foreach (PTZPreset item in presetArray)
                     {
-                        presetTemp = item;
-                        break;
+                        if (item.Name == presetName)
+                        {
+                            presetTemp = item;
+                            break;
+                        }
                     }
+                    this.PTZClient.GotoPreset(this.mediaProfile.token, presetTemp.token, new PTZSpeed());
                 }
-                this.PTZClient.GotoPreset(this.mediaProfile.token, presetTemp.token, new PTZSpeed());
+                catch (Exception ex)
+                {
+                    this.loger.toFile("Ex:" + ex.Message, "104", "", 3);
+                }
             });
         }
 
@@ -241,7 +253,7 @@ namespace OnvifPTZ
         {
             loger.toFile("Changing Preset: " + presetName, "104", "", 3);
             // Overwrites the matched preset with the current position by calling SetPreset with
-            // its existing token. All errors are discarded.
+            // its existing token. Errors are logged.
             Task.Factory.StartNew(() =>
             {
                 try
@@ -259,8 +271,9 @@ namespace OnvifPTZ
                     string value = presetTemp.token;
                     this.PTZClient.SetPreset(this.mediaProfile.token, presetName, ref value);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    this.loger.toFile("Ex:" + ex.Message, "104", "", 3);
                 }
             });
         }
@@ -278,15 +291,16 @@ namespace OnvifPTZ
                     string value = null;
                     this.PTZClient.SetPreset(this.mediaProfile.token, presetName, ref value);
                     PTZPreset[] presetArray = this.PTZClient.GetPresets(this.mediaProfile.token);
-                    // The new preset is taken to be the last one the camera lists. An empty list
-                    // throws and is swallowed by the empty catch.
-                    presetTemp = presetArray.Last();
+                    // The new preset is the one with the token the camera returned.
+                    presetTemp = presetArray.First(p => p.token == value);
                     var presetInfo = new PresetInfo(presetTemp);
                     // Raised on the background task's thread, not the caller's.
-                    PresetCreated(presetInfo);
+                    if (PresetCreated != null)
+                        PresetCreated(presetInfo);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    this.loger.toFile("Ex:" + ex.Message, "104", "", 3);
                 }
             });
         }

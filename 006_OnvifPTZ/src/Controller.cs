@@ -82,17 +82,24 @@ namespace OnvifPTZ
 
             PTZVector position = new PTZVector();
             position.PanTilt = panTilt;
-            // The pan/tilt space is always set to the relative translation space, even for
-            // absolute moves.
-            position.PanTilt.space = options.Spaces.RelativePanTiltTranslationSpace[0].URI;
+            // Absolute moves are tagged with the absolute position spaces, other moves with the
+            // relative translation spaces.
+            bool absolute = type == Move.Absolute;
+            position.PanTilt.space = absolute ? options.Spaces.AbsolutePanTiltPositionSpace[0].URI : options.Spaces.RelativePanTiltTranslationSpace[0].URI;
 
             PTZSpeed speed = new PTZSpeed();
+            // A speed of 0 leaves the speed out, so the camera moves at its default speed.
+            if (speed_ != 0)
+            {
+                speed.PanTilt = new Vector2D { x = speed_, y = speed_ };
+                speed.Zoom = new Vector1D { x = speed_ };
+            }
 
             // A zoom of 0 leaves zoom out of the request, so the move changes only pan and tilt.
             if (zoom_ != 0)
             {
                 position.Zoom = zoom;
-                position.Zoom.space = options.Spaces.RelativeZoomTranslationSpace[0].URI;
+                position.Zoom.space = absolute ? options.Spaces.AbsoluteZoomPositionSpace[0].URI : options.Spaces.RelativeZoomTranslationSpace[0].URI;
             }
             // Other Move values send nothing. Failures are logged, not thrown.
             switch (type)
@@ -104,7 +111,7 @@ namespace OnvifPTZ
                     }
                     catch (Exception ex)
                     {
-                        loger.toFile("Exception absolute move: " + ex.InnerException, "104", "", 2);
+                        loger.toFile("Exception absolute move: " + ex.Message, "104", "", 2);
                     }
                     break;
                 case Move.Relative:
@@ -114,7 +121,7 @@ namespace OnvifPTZ
                     }
                     catch (Exception ex)
                     {
-                        loger.toFile("Exception relative move: " + ex.InnerException, "104", "", 2);
+                        loger.toFile("Exception relative move: " + ex.Message, "104", "", 2);
                     }
                     break;
             }

@@ -82,6 +82,11 @@ namespace OnvifDevice
             get { lock (state) return new List<PTZPreset>(presets); }
         }
 
+        /// <summary>
+        /// The speed that the last move asked for.
+        /// </summary>
+        public PTZSpeed Speed { get; private set; }
+
         public PTZConfiguration PTZConfiguration
         {
             get { lock (state) return ptzConfigurations[0]; }
@@ -148,6 +153,18 @@ namespace OnvifDevice
         {
             if (!profilePTZ.ContainsKey(FindProfile(request.Text("ProfileToken")).token))
                 throw new SoapFault("ter:NoPTZProfile", "The profile has no PTZ configuration.");
+        }
+
+        /// <summary>
+        /// A move's vectors are in the space the move takes, or in none, which means that space.
+        /// </summary>
+        private static void CheckSpace(PTZVector vector, string space)
+        {
+            foreach (string given in new[] { vector.PanTilt.space, vector.Zoom == null ? null : vector.Zoom.space })
+            {
+                if (given != null && given != space)
+                    throw new SoapFault("ter:SpaceNotSupported", given + " is not supported here.");
+            }
         }
 
         private static float Clamp(float value, float min, float max)
@@ -351,8 +368,12 @@ namespace OnvifDevice
                     PTZPreset set = token == null ? null : Find(presets, p => p.token == token, "preset");
                     if (set == null)
                     {
-                        set = new PTZPreset { token = "Preset_" + (++lastToken) };
-                        presets.Add(set);
+                        // A new preset takes the lowest free slot, and presets are listed by slot.
+                        int slot = 1;
+                        while (presets.Any(p => p.token == "Preset_" + slot))
+                            slot++;
+                        set = new PTZPreset { token = "Preset_" + slot };
+                        presets.Insert(slot - 1, set);
                     }
                     set.Name = request.Text("PresetName");
                     set.PTZPosition = Position;
@@ -378,11 +399,15 @@ namespace OnvifDevice
                 case "AbsoluteMove":
                     CheckPTZProfile(request);
                     PTZVector to = request.Read<PTZVector>("Position");
+                    CheckSpace(to, PositionSpace);
+                    Speed = request.Read<PTZSpeed>("Speed");
                     position = Vector(Clamp(to.PanTilt.x, -1, 1), Clamp(to.PanTilt.y, -1, 1), to.Zoom == null ? position.Zoom.x : Clamp(to.Zoom.x, 0, 1));
                     break;
                 case "RelativeMove":
                     CheckPTZProfile(request);
                     PTZVector by = request.Read<PTZVector>("Translation");
+                    CheckSpace(by, TranslationSpace);
+                    Speed = request.Read<PTZSpeed>("Speed");
                     position = Vector(Clamp(position.PanTilt.x + by.PanTilt.x, -1, 1), Clamp(position.PanTilt.y + by.PanTilt.y, -1, 1),
                         Clamp(position.Zoom.x + (by.Zoom == null ? 0 : by.Zoom.x), 0, 1));
                     break;

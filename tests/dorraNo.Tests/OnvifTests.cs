@@ -221,8 +221,17 @@ namespace dorraNo.Tests
             controller.PanTiltZoom(-0.5f, 0, 0.5f, 0, Move.Absolute);
             ptz.ChangePreset("Door");
             Eventually(() => device.Presets.Single().PTZPosition.PanTilt.x == -0.5f);
+
+            // The device gives a new preset the lowest free slot and lists presets by slot.
+            created = null;
+            ptz.CreatePreset("Yard");
+            Eventually(() => created != null);
             ptz.RemovePreset("Door");
-            Eventually(() => device.Presets.Count == 0);
+            Eventually(() => device.Presets.Count == 1);
+            created = null;
+            ptz.CreatePreset("Window");
+            Eventually(() => created != null);
+            Assert.Equal("Window", created.Name);
         }
 
         [Fact]
@@ -234,8 +243,10 @@ namespace dorraNo.Tests
                 new[] { controller.minX, controller.maxX, controller.minY, controller.maxY, controller.minZoom, controller.maxZoom },
                 new FloatComparer());
 
-            controller.PanTiltZoom(0.5f, -0.5f, 0.75f, 0, Move.Absolute);
+            controller.PanTiltZoom(0.5f, -0.5f, 0.75f, 0.5f, Move.Absolute);
             Assert.Equal(0.75f, device.Position.Zoom.x);
+            Assert.Equal(0.5f, device.Speed.PanTilt.x);
+            Assert.Equal(0.5f, device.Speed.Zoom.x);
             // A zero zoom leaves zoom out of the move.
             controller.PanTiltZoom(0.25f, 0.25f, 0, 0, Move.Absolute);
             Assert.Equal(0.75f, device.Position.Zoom.x);
