@@ -105,7 +105,10 @@ namespace OnvifMedia
             }
 
             ServicePointManager.Expect100Continue = false;
-            // Builds a new media client each time, replacing the one created by buildMediaInfo.
+            // Builds a new media client each time, replacing the one created by buildMediaInfo,
+            // which is let go first. Abort, unlike Close, doesn't throw on a faulted channel.
+            if (mediaClient != null)
+                mediaClient.Abort();
             mediaClient = new MediaClient(camera.clientBinding, camera.mediaAddr);
             mediaClient.Endpoint.Behaviors.Add(camera.authBehaviour);
 
@@ -344,11 +347,11 @@ namespace OnvifMedia
                         break;
                     }  
                 }
-                mediaProfileInfo_.mediaProfile.VideoEncoderConfiguration = videoEncoderConfiguration_;
                 // When every candidate is skipped, videoEncoderConfiguration_ stays null. The
-                // dereference then throws, the catch logs it, and the profile is left holding a
-                // null encoder.
+                // dereference then throws, and the profile keeps its encoder, as it does when the
+                // device refuses the add.
                 mediaClient.AddVideoEncoderConfiguration(mediaProfileInfo_.token, videoEncoderConfiguration_.token);
+                mediaProfileInfo_.mediaProfile.VideoEncoderConfiguration = videoEncoderConfiguration_;
                 // Clears the cached options because they belonged to the previous encoder.
                 // SetOptions has to be called again before Quality or SelectBestResolution use
                 // them.
@@ -359,7 +362,8 @@ namespace OnvifMedia
             }
             catch (Exception ex)
             {
-                loger.toFile("Exception prefered encoder " + ex.InnerException, "103", "", 2);
+                loger.toFile("Exception prefered encoder " + ex.Message, "103", "", 2);
+                throw;
             }
         }
 

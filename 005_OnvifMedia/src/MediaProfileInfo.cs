@@ -212,8 +212,12 @@ namespace OnvifMedia
                     return System.Drawing.Size.Empty;
                 }
 
-                // Throws if a configuration exists but has no resolution set.
+                // A configuration made by a setter has no resolution until one is set.
                 VideoResolution resolution = mediaProfile.VideoEncoderConfiguration.Resolution;
+                if (resolution == null)
+                {
+                    return System.Drawing.Size.Empty;
+                }
 
                 return new System.Drawing.Size(resolution.Width, resolution.Height);
             }
@@ -258,13 +262,13 @@ namespace OnvifMedia
             VideoResolution bestRes = null;
             double bestResRatio = 0;
 
-            foreach (VideoResolution Res in options)
+            foreach (VideoResolution Res in options ?? new VideoResolution[0])
             {
                 double res_ratio = (double)Res.Width / (double)Res.Height;
                 res_ratio = Math.Round(res_ratio, 5);
-                // Keeps the smallest resolution as the fallback for when every width is larger
+                // Keeps the smallest resolution by area as the fallback for when every width is larger
                 // than the one asked for.
-                if (lowestRes == null || Res.Width < lowestRes.Width || Res.Height < lowestRes.Height)
+                if (lowestRes == null || Res.Width * Res.Height < lowestRes.Width * lowestRes.Height)
                 {
                     lowestRes = Res;
                 }
@@ -279,12 +283,12 @@ namespace OnvifMedia
                     }
                     else
                     {
-                        // When both candidates match the ratio, or neither does, the larger one
+                        // When both candidates match the ratio, or neither does, the larger one by area
                         // wins. Otherwise only a matching candidate can take the place of a
                         // non-matching one. For a target of 1920x1080, 1280x720 beats 1280x1024.
                         if ((res_ratio == ratio) == (bestResRatio == ratio))
                         {
-                            if (Res.Width > bestRes.Width || Res.Height > bestRes.Height)
+                            if (Res.Width * Res.Height > bestRes.Width * bestRes.Height)
                             {
                                 bestRes = Res;
                                 bestResRatio = res_ratio;

@@ -88,6 +88,10 @@ namespace dorraNo.Tests
             MediaProfileInfo created = media.CreateMediaProfile("Example", "Example");
             media.SelectBestVideoEncoder(created, VideoFormat.H264, 1920, 1080, "VideoEncoder_1");
             Assert.Equal("VideoEncoder_2", created.VideoEncoderConfigurationToken);
+            // The caller hears when the device refuses, and the profile keeps no encoder.
+            MediaProfileInfo gone = new MediaProfileInfo(new Profile { token = "Gone" });
+            Assert.ThrowsAny<System.ServiceModel.FaultException>(() => media.SelectBestVideoEncoder(gone, VideoFormat.H264, 1920, 1080, null));
+            Assert.Null(gone.mediaProfile.VideoEncoderConfiguration);
 
             media.SetOptions(created);
             created.SelectBestResolution(1280, 720);
@@ -171,6 +175,11 @@ namespace dorraNo.Tests
 
             profile.options = null;
             Assert.Equal(40, profile.Quality);
+
+            // A setter gives a profile without an encoder one that has no resolution yet.
+            MediaProfileInfo bare = new MediaProfileInfo(new Profile());
+            bare.FrameRate = 12;
+            Assert.Equal(Size.Empty, bare.Resolution);
         }
 
         private OnvifPTZ.Client Ptz(out Camera camera)
