@@ -51,6 +51,7 @@ namespace dorraNo.Console.IOEngine
                         }
                     }
                 }
+                baseKey.Close();
             }
 
             return connectionInfos;
@@ -108,6 +109,7 @@ namespace dorraNo.Console.IOEngine
                     if (baseKey != null)
                     {
                         string path = baseKey.GetValue(assemblyPath) as string;
+                        baseKey.Close();
                         if (!string.IsNullOrEmpty(path))
                         {
                             assemblyPath = path;
