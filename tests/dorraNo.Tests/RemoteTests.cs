@@ -101,12 +101,13 @@ namespace dorraNo.Tests
             return "http://viewer:" + password + "@127.0.0.1:" + port + "/";
         }
 
-        private Remote Open(RemotePlaybackStreamType type = RemotePlaybackStreamType.iPeg, string password = "PASSWORD_PLACEHOLDER")
+        private Remote Open(RemotePlaybackStreamType type = RemotePlaybackStreamType.iPeg, string password = "PASSWORD_PLACEHOLDER", bool preview = true)
         {
             Remote remote = Ui.Run(() => new Remote(BaseUrl(password), "cam", type));
             Watch(remote, "");
             remote.LoadingFinished += (s, e) => loaded.Set();
-            Ui.Run(() => remote.PreviewWindow = Ui.Preview);
+            if (preview)
+                Ui.Run(() => remote.PreviewWindow = Ui.Preview);
             return remote;
         }
 
@@ -170,7 +171,20 @@ namespace dorraNo.Tests
             Ui.Run(() => remote.SeekEnd(PlaybackDirection.Backward));
             WaitFor("time 12:00:00");
 
-            Ui.Run(() => remote.Time = new TimeSpan(12, 0, 2));
+            Ui.Run(() =>
+            {
+                // A culture with a decimal comma.
+                System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try
+                {
+                    remote.Time = new TimeSpan(12, 0, 2);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+            });
             Assert.True(Requested("action=specframe&timecode=720.0333"));
             Assert.Equal(Day.AddHours(12).AddSeconds(2), Ui.Run(() => remote.FullTime));
 
@@ -209,13 +223,16 @@ namespace dorraNo.Tests
         [Fact]
         public void DrawsTheTimelineAndGivesTheCurrentImageOfEitherStream()
         {
-            Remote remote = Open();
+            // Without a preview window, images are fetched with GetImage.
+            Remote remote = Open(preview: false);
             Load(remote, Day);
             WaitFor("time 12:00:00");
             Bitmap timeline = (Bitmap)Ui.Run(() => remote.TimelineImage(new Size(1440, 20)));
             Assert.Equal(Color.Red.ToArgb(), timeline.GetPixel(720, 19).ToArgb());
             Assert.Equal(Color.White.ToArgb(), timeline.GetPixel(721, 19).ToArgb());
             Assert.Equal(new Size(320, 240), Ui.Run(() => remote.GetImage()).Size);
+            Load(remote, Day.AddDays(1));
+            Assert.False(Ui.Run(() => remote.HasImages));
             Ui.Run(() => remote.Dispose());
 
             remote = Open(RemotePlaybackStreamType.H264);
@@ -276,6 +293,10 @@ namespace dorraNo.Tests
             Assert.True(Ui.Run(() => remote.HasImages));
             Ui.Run(() => remote.Seek(PlaybackDirection.Forward, false, 1));
             WaitFor("time 12:00:01");
+
+            // The server keeps an HTML session; disposing ends its stream.
+            Ui.Run(() => remote.Dispose());
+            WaitFor("exception RemoteSessionExpiredException");
         }
 
         [Fact]

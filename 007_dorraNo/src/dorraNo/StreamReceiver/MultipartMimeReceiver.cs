@@ -14,6 +14,7 @@ namespace dorraNo.StreamReceiver
 	public abstract class MultipartMimeReceiver
 	{
 		private Thread readThread;
+		private HttpWebRequest request;
 
 		/// <summary>
 		/// Opens the stream and starts reading it; the response must name its boundary in its
@@ -21,7 +22,7 @@ namespace dorraNo.StreamReceiver
 		/// </summary>
 		protected void ConnectStream(Uri uri)
 		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+			request = (HttpWebRequest)WebRequest.Create(uri);
 			request.KeepAlive = false;
 			request.Timeout = Timeout.Infinite;
 			request.ReadWriteTimeout = Timeout.Infinite;
@@ -30,6 +31,14 @@ namespace dorraNo.StreamReceiver
 			readThread = new Thread(() => ReadStream(response, boundary));
 			readThread.IsBackground = true;
 			readThread.Start();
+		}
+
+		/// <summary>
+		/// Ends the stream from this side; reading then stops with StreamError.
+		/// </summary>
+		public void Close()
+		{
+			request.Abort();
 		}
 
 		private static string GetBoundary(string contentType)

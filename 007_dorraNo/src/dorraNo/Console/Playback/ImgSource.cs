@@ -636,15 +636,17 @@ namespace dorraNo.Console.Playback
                     bitmapData.Scan0 = Marshal.UnsafeAddrOfPinnedArrayElement(data, 40);
                 }
 
-                // The bitmap refers to the pinned array rather than copying it, so the flip runs
-                // while the array is still pinned.
+                // The bitmap refers to the pinned array rather than copying it, so the flip and the
+                // copy that is returned are made while the array is still pinned.
                 Bitmap image = new Bitmap(bitmapData.Width, bitmapData.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0);
                 // DIB rows are stored bottom-up, and this rotation plus horizontal flip amounts to
                 // a vertical flip that puts the first row at the top.
                 image.RotateFlip(RotateFlipType.Rotate180FlipX);
+                Bitmap copy = new Bitmap(image);
+                image.Dispose();
 
                 dataPinned.Free();
-                return image;
+                return copy;
             }
         }
 

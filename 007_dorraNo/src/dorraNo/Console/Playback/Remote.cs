@@ -346,9 +346,9 @@ namespace dorraNo.Console.Playback
             }
             set
             {
-                // The timecode is sent as fractional minutes since midnight, for example 01:30:30
-                // gives 90.5.
-                SendRequest("action.cgi?action=specframe&timecode=" + value.TotalMinutes, true);
+                // The timecode is sent as fractional minutes since midnight, with a decimal point
+                // whatever the culture, for example 01:30:30 gives 90.5.
+                SendRequest("action.cgi?action=specframe&timecode=" + value.TotalMinutes.ToString(System.Globalization.CultureInfo.InvariantCulture), true);
                 doubleRender = true; // render when done loading
                 // The reported time is updated straight away, before any frame for the new
                 // position arrives.
@@ -539,7 +539,8 @@ namespace dorraNo.Console.Playback
             {
                 loading = false;
                 hasImages = false;
-                h264Viewer.ShowWindow(0);
+                // There is no viewer until a preview window is set.
+                if (h264Viewer != null) h264Viewer.ShowWindow(0);
                 OnUpdateTimeline();
                 OnLoadingFinished();
             }
@@ -641,7 +642,11 @@ namespace dorraNo.Console.Playback
                 // The rows are stored bottom-up, so this flip (equal to a vertical flip) turns the
                 // image upright.
                 image.RotateFlip(RotateFlipType.Rotate180FlipX);
-                return image;
+                // The copy owns its pixels, so the array can be unpinned.
+                Bitmap copy = new Bitmap(image);
+                image.Dispose();
+                pinnedData.Free();
+                return copy;
             }
             else
             {
@@ -699,7 +704,7 @@ namespace dorraNo.Console.Playback
                     responseDoc.LoadXml(response);
                     // The progress is read as a float and truncated, for example "37.8" becomes
                     // 37.
-                    exportProgress = (int)float.Parse(responseDoc.SelectSingleNode("export/progress").InnerText);
+                    exportProgress = (int)float.Parse(responseDoc.SelectSingleNode("export/progress").InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     exportStatus = responseDoc.SelectSingleNode("export/message") == null
                         ? "Exporting frames"
                         : responseDoc.SelectSingleNode("export/message").InnerText;
@@ -787,14 +792,20 @@ namespace dorraNo.Console.Playback
         }
 
         /// <summary>
-        /// Only XML sessions that are still alive are closed on the server before the preview
-        /// window is unhooked.
+        /// Only XML sessions that are still alive are closed on the server. Then the timers stop,
+        /// the video stream is closed and the preview window is unhooked.
         /// </summary>
         public override void Dispose()
         {
             if (canCloseSession && sessionID != 0)
             {
                 SendRequest("closesession", false);
+            }
+            keepaliveTimer.Dispose();
+            speedUpdateTimer.Dispose();
+            if (videoStream != null)
+            {
+                videoStream.Close();
             }
             if (previewWindow != IntPtr.Zero)
             {
@@ -873,7 +884,7 @@ namespace dorraNo.Console.Playback
             {
                 loading = false;
                 hasImages = true;
-                h264Viewer.ShowWindow(1);
+                if (h264Viewer != null) h264Viewer.ShowWindow(1);
                 OnUpdateTimeline();
                 OnLoadingFinished();
             }
@@ -881,10 +892,12 @@ namespace dorraNo.Console.Playback
 
         private void DecodeH264Frame(byte[] content, bool renderFrame)
         {
-            // The buffer is 4 bytes longer than the frame; only the frame bytes are copied in.
+            // The buffer is 4 bytes longer than the frame; only the frame bytes are copied in. The
+            // viewer has taken the frame when PutFrame returns.
             var pointer = Marshal.AllocCoTaskMem(content.Length + 4);
             Marshal.Copy(content, 0, pointer, content.Length);
             h264Viewer.PutFrame(pointer.ToInt32(), content.Length, renderFrame ? 1 : 0, 0);
+            Marshal.FreeCoTaskMem(pointer);
             // After a load or seek the same frame is put a second time, once only, as doubleRender
             // is cleared before the recursive call.
             if (doubleRender)
