@@ -134,7 +134,7 @@ namespace OnvifMedia
                 {
                     IntRange range = options.QualityRange;
 
-                    return ((float)mediaProfile.VideoEncoderConfiguration.Quality - range.Min) / ((float)range.Max - range.Min) * 100.0f;
+                    return (mediaProfile.VideoEncoderConfiguration.Quality - range.Min) / ((float)range.Max - range.Min) * 100.0f;
                 }
 
                 return mediaProfile.VideoEncoderConfiguration.Quality;
@@ -159,7 +159,7 @@ namespace OnvifMedia
                     value = value / 100.0f * ((float)range.Max - range.Min) + range.Min;
                 }
 
-                mediaProfile.VideoEncoderConfiguration.Quality = (float)value;
+                mediaProfile.VideoEncoderConfiguration.Quality = value;
             }
         }
 

@@ -694,9 +694,9 @@ namespace dorraNo.Console.Playback
             var lastUpdateTimeTicks = DateTime.MinValue.Ticks;
             do
             {
-                // 10,000,000 ticks is one second, so the server is polled at most once a second.
-                // Starting from MinValue makes the first poll happen at once.
-                if (DateTime.Now.Ticks - lastUpdateTimeTicks > 10000000)
+                // The server is polled at most once a second. Starting from MinValue makes the
+                // first poll happen at once.
+                if (DateTime.Now.Ticks - lastUpdateTimeTicks > TimeSpan.TicksPerSecond)
                 {
                     lastUpdateTimeTicks = DateTime.Now.Ticks;
                     response = client.DownloadString(u);

@@ -45,8 +45,8 @@ namespace dorraNo.Console.Playback
 			long lastTime = DateTime.MinValue.Ticks;
 			do
 			{
-				// 10,000,000 ticks is one second, so the server is polled at most once per second.
-				if (DateTime.Now.Ticks - lastTime > 10000000)
+				// The server is polled at most once per second.
+				if (DateTime.Now.Ticks - lastTime > TimeSpan.TicksPerSecond)
 				{
 					lastTime = DateTime.Now.Ticks;
 					string downloadedString2 = client.DownloadString(timeoutURL);

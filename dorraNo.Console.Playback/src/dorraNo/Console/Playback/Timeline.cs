@@ -25,7 +25,7 @@ namespace dorraNo.Console.Playback
 			// The input must hold at least 1440 entries.
 			for (i = 0; i < 1440; i++)
 			{
-				j = (int)((float)i / (1440f / (float)x));
+				j = (int)(i / (1440f / x));
 				nTimelineInfo[j] += timelineInfo[i];
 				if (nTimelineInfo[j] > maxValue)
 				{
@@ -40,7 +40,7 @@ namespace dorraNo.Console.Playback
 			}
 
 			// E.g. a maximum of 120 on a 40-pixel image gives 3 counts per pixel.
-			float scale = maxValue == 0 ? 0 : (float)maxValue / (float)size.Height;
+			float scale = maxValue == 0 ? 0 : (float)maxValue / size.Height;
 
 			int scaledValue;
 			Color color;
@@ -52,7 +52,7 @@ namespace dorraNo.Console.Playback
 				}
 				else
 				{
-					scaledValue = (int)Math.Ceiling((double)((float)nTimelineInfo[i] / scale));
+					scaledValue = (int)Math.Ceiling(nTimelineInfo[i] / scale);
 				}
 				for (j = 0; j < size.Height; j++)
 				{
@@ -71,7 +71,7 @@ namespace dorraNo.Console.Playback
 			{
 				// A marker at 23:59:59 with the width 1440 maps to column 1439; the marker's
 				// minutes are used with fractions truncated.
-				markerX = (int)(marker.Time.TotalMinutes / (1440f / (float)x));
+				markerX = (int)(marker.Time.TotalMinutes / (1440f / x));
 				for (j = 0; j < size.Height; j++)
 				{
 					image.SetPixel(markerX, j, marker.Colour);

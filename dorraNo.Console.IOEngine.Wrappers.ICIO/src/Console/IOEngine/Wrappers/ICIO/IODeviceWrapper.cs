@@ -442,7 +442,7 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 							if (communicationError)
 							{
 								// If there was a per-port communication error, wait only 1 sec. and try updating again
-								updateValuesTimer.Change((uint)1000, -1);
+								updateValuesTimer.Change(1000, -1);
 							}
 							else
 							{
@@ -497,7 +497,7 @@ namespace dorraNo.Console.IOEngine.Wrappers.ICIO
 						// triggers a reconnect attempt before then.
 						lock (valueQueue)
 							valueQueueWaiting.Reset();
-						updateValuesTimer.Change((uint)30000, -1);
+						updateValuesTimer.Change(30000, -1);
 
 						SetStatus(ConnectionStatus.Reconnecting, ex.Message);
 					}
