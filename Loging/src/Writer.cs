@@ -24,7 +24,7 @@ namespace Loging
         }
 
         // Объект для блокировки
-        private object SpinLock = new object();
+        private object writeLock = new object();
         // Метод для записи в файл
         // text - сообщение
         // code - код в Error формате
@@ -34,7 +34,7 @@ namespace Loging
         {
             // The lock covers the whole open, write and close of the file, so entries from
             // different threads never interleave within one line.
-            lock (SpinLock)
+            lock (writeLock)
             {
                 if (message_severity <= this.severity)
                 {

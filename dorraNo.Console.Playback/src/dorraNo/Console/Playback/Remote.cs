@@ -218,7 +218,7 @@ namespace dorraNo.Console.Playback
             var streamUri = new Uri(new Uri(client.BaseAddress), streamName + "?" + sessionParameters);
             videoStream = new PlaybackStreamReceiver(streamUri);
             videoStream.NewPartEvent += videoStream_NewPart;
-            videoStream.StreamClosedEvent += videoStream_StreamClosed2;
+            videoStream.StreamClosedEvent += videoStream_StreamClosed;
             // Once a session exists, a request is sent every 60 s to keep it alive.
             keepaliveTimer.Enabled = true;
         }
@@ -944,7 +944,7 @@ namespace dorraNo.Console.Playback
             }
         }
 
-        void videoStream_StreamClosed2(bool streamError)
+        void videoStream_StreamClosed(bool streamError)
         {
             mainContext.Send(ClosedStream, null);
         }
