@@ -416,14 +416,7 @@ namespace dorraNo.Console.Playback
         private class PreviewSubclass : NativeWindow
         {
             public delegate void PaintDelegate();
-            private PaintDelegate paintEvent;
-            public event PaintDelegate Paint
-            {
-                // Lock-free subscribe and unsubscribe: the combined delegate is retried until no
-                // other thread has replaced the field in between.
-                add { PaintDelegate p, p2; do { p = paintEvent; p2 = (PaintDelegate)Delegate.Combine(p, value); } while ((object)p != Interlocked.CompareExchange(ref paintEvent, p2, p)); }
-                remove { PaintDelegate p, p2; do { p = paintEvent; p2 = (PaintDelegate)Delegate.Remove(p, value); } while ((object)p != Interlocked.CompareExchange(ref paintEvent, p2, p)); }
-            }
+            public event PaintDelegate Paint;
             
             [DllImport("user32.dll")]
             private static extern bool ValidateRect(IntPtr hWnd, IntPtr lpRect);
@@ -433,7 +426,7 @@ namespace dorraNo.Console.Playback
                 switch (m.Msg)
                 {
                     case 0x000F: // WM_PAINT
-                        if (paintEvent != null) paintEvent();
+                        if (Paint != null) Paint();
                         // The update region is validated by hand because BeginPaint is never
                         // called. Without this, Windows keeps sending WM_PAINT.
                         ValidateRect(m.HWnd, IntPtr.Zero);
@@ -965,18 +958,13 @@ namespace dorraNo.Console.Playback
         class PlaybackStreamReceiver : MultipartMimeReceiver
         {
             public delegate void NewPartDelegate(Dictionary<string, string> headers, byte[] content);
-            private NewPartDelegate newPartReceived;
 
             public PlaybackStreamReceiver(Uri streamUri)
             {
                 ConnectStream(streamUri);
             }
 
-            public event NewPartDelegate NewPartEvent
-            {
-                add { NewPartDelegate p, p2; do { p = newPartReceived; p2 = (NewPartDelegate)Delegate.Combine(p, value); } while ((object)p != Interlocked.CompareExchange(ref newPartReceived, p2, p)); }
-                remove { NewPartDelegate p, p2; do { p = newPartReceived; p2 = (NewPartDelegate)Delegate.Remove(p, value); } while ((object)p != Interlocked.CompareExchange(ref newPartReceived, p2, p)); }
-            }
+            public event NewPartDelegate NewPartEvent;
 
             protected override void ProcessPart(string headers, byte[] content)
             {
@@ -997,37 +985,32 @@ namespace dorraNo.Console.Playback
                         headerList.Add(s.Substring(0, si), s.Substring(si + 2));
                     }
                 }
-                if (newPartReceived != null)
+                if (NewPartEvent != null)
                 {
-                    newPartReceived(headerList, content);
+                    NewPartEvent(headerList, content);
                 }
             }
 
             public delegate void StreamClosedDelegate(bool streamError);
-            private StreamClosedDelegate streamClosed;
-            public event StreamClosedDelegate StreamClosedEvent
-            {
-                add { StreamClosedDelegate p, p2; do { p = streamClosed; p2 = (StreamClosedDelegate)Delegate.Combine(p, value); } while ((object)p != Interlocked.CompareExchange(ref streamClosed, p2, p)); }
-                remove { StreamClosedDelegate p, p2; do { p = streamClosed; p2 = (StreamClosedDelegate)Delegate.Remove(p, value); } while ((object)p != Interlocked.CompareExchange(ref streamClosed, p2, p)); }
-            }
+            public event StreamClosedDelegate StreamClosedEvent;
 
             protected override void StreamClosed()
             {
                 // The base handling runs first; then subscribers learn whether the close was
                 // caused by an error.
                 base.StreamClosed();
-                if (streamClosed != null)
+                if (StreamClosedEvent != null)
                 {
-                    streamClosed(false);
+                    StreamClosedEvent(false);
                 }
             }
 
             protected override void StreamError(Exception ex)
             {
                 base.StreamError(ex);
-                if (streamClosed != null)
+                if (StreamClosedEvent != null)
                 {
-                    streamClosed(true);
+                    StreamClosedEvent(true);
                 }
             }
         }
